@@ -20,6 +20,7 @@ namespace Day16___DataSet
             // Disposing the connection closes it even when an exception leaves the block.
             using (conn)
             {
+                conn.Open();
                 SqlTransaction trans = conn.BeginTransaction();
 
                 using (SqlDataAdapter da = new SqlDataAdapter("SELECT * FROM [Employees]", conn))
@@ -31,10 +32,9 @@ namespace Day16___DataSet
                     da.UpdateCommand.Parameters.Add("@LastName", System.Data.SqlDbType.NVarChar, 30, "LastName");
                     da.UpdateCommand.Parameters.Add("@EmployeeID", System.Data.SqlDbType.NVarChar, 5, "EmployeeID");
                     da.UpdateCommand.Transaction = trans;
+                    da.SelectCommand.Transaction = trans;
                     using (System.Data.DataSet ds = new System.Data.DataSet())
                     {
-                        // Fill leaves the connection in the state it found it, opening and closing
-                        // it itself when it is closed.
                         da.Fill(ds, "Employees");
 
                         //循环表中的每一行，在默认的窗口中显示它们的FirstName和LastName
@@ -56,12 +56,14 @@ namespace Day16___DataSet
 
                         // The name has to match the procedure's parameter name, or the call fails.
                         commOrder.Parameters.AddWithValue("@CustomerID", "ALFKI");
+                        commOrder.Transaction = trans;
 
-                        conn.Open();
                         SqlDataReader dr1 = commOrder.ExecuteReader();
                         while (dr1.Read())
                         {
-
+                            System.Web.UI.LiteralControl lit = new System.Web.UI.LiteralControl();
+                            lit.Text = string.Format("Product: {0} Total: {1}<br />", dr1["ProductName"], dr1["Total"]);
+                            form1.Controls.Add(lit);
                         }
                         // The reader has to be closed before another command runs on this
                         // connection, because a connection without MARS allows one open reader at
@@ -77,11 +79,13 @@ namespace Day16___DataSet
                         // matches.
                         SqlCommand cmd1 = new SqlCommand(string.Format("SELECT * FROM [Employees] WHERE FirstName=@FirstName", Fname), conn);
                         cmd1.Parameters.AddWithValue("@FirstName", Fname);
+                        cmd1.Transaction = trans;
                         SqlDataReader dr2 = cmd1.ExecuteReader();
                         while (dr2.Read())
                         {
                             Trace.Write(string.Format("Employee: {0} {1}", dr2["FirstName"], dr2["LastName"]));
                         }
+                        dr2.Close();
 
                         trans.Commit();
                         conn.Close();

@@ -1,0 +1,1 @@
+INSERT INTO Employees VALUES (4, 'Nancy'' OR ''1''=''1', 'Quoted');
