@@ -109,7 +109,7 @@ class Client(socketserver.StreamRequestHandler):
             if body is None:
                 raise LookupError("Could not find stored procedure '%s'." % name)
             sql, values = body[0], parameters(data, pos + 4 + 2 * length)
-        return result(self.db.execute(sql, {name[1:]: value for name, value in values}), 0xFE)
+        return result(self.db.execute(sql, {key[1:]: value for key, value in values}), 0xFE)
 
 
 keep = sqlite3.connect(DATABASE, uri=True)
