@@ -41,7 +41,7 @@ namespace Day16___DataSet
                         foreach (System.Data.DataRow dr in ds.Tables["Employees"].Rows)
                         {
                             System.Web.UI.LiteralControl lit = new System.Web.UI.LiteralControl();
-                            lit.Text = string.Format("Employee: {0} {1}<br />", dr["FirstName"], dr["LastName"]);
+                            lit.Text = string.Format("Employee: {0} {1}<br />", System.Web.HttpUtility.HtmlEncode(dr["FirstName"]), System.Web.HttpUtility.HtmlEncode(dr["LastName"]));
                             form1.Controls.Add(lit);
                         }
 
@@ -62,7 +62,7 @@ namespace Day16___DataSet
                         while (dr1.Read())
                         {
                             System.Web.UI.LiteralControl lit = new System.Web.UI.LiteralControl();
-                            lit.Text = string.Format("Product: {0} Total: {1}<br />", dr1["ProductName"], dr1["Total"]);
+                            lit.Text = string.Format("Product: {0} Total: {1}<br />", System.Web.HttpUtility.HtmlEncode(dr1["ProductName"]), dr1["Total"]);
                             form1.Controls.Add(lit);
                         }
                         // The reader has to be closed before another command runs on this

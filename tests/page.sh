@@ -16,8 +16,8 @@ check() {
     if [ "$got" = "$3" ]; then passed=$((passed + 1)); else failed=$((failed + 1)); echo "FAIL: $1: $got"; fi
 }
 check employees 'Employee: [^<]*<br />' "Employee: Nancy Davolio<br /> Employee: Andrew Fuller<br /> \
-Employee: Janet Leverling<br /> Employee: Nancy' OR '1'='1 Quoted<br /> "
-check "ALFKI's order history" 'Product: [^<]*' "Product: Chai Total: 15 Product: Chang Total: 20 "
+Employee: Janet Leverling<br /> Employee: Nancy&#39; OR &#39;1&#39;=&#39;1 Quoted<br /> "
+check "ALFKI's order history" 'Product: [^<]*' "Product: Chai Total: 15 Product: Chang&#39;s Total: 20 "
 check "trace of the name lookup" 'Employee:&nbsp;[^<]*' \
     "Employee:&nbsp;Nancy&#39;&nbsp;OR&nbsp;&#39;1&#39;=&#39;1&nbsp;Quoted "
 echo "$passed passed, $failed failed"
