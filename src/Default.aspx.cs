@@ -73,11 +73,10 @@ namespace Day16___DataSet
                         ////SQL注入漏洞
                         String Fname = "Nancy' OR '1'='1";
 
-                        // The format string has no placeholder, so Fname does not alter the SQL
-                        // text. The value travels only through @FirstName, so its quotes are
+                        // The value travels only through @FirstName, so its quotes are
                         // compared literally, and only a FirstName equal to the whole string
                         // matches.
-                        SqlCommand cmd1 = new SqlCommand(string.Format("SELECT * FROM [Employees] WHERE FirstName=@FirstName", Fname), conn);
+                        SqlCommand cmd1 = new SqlCommand("SELECT * FROM [Employees] WHERE FirstName=@FirstName", conn);
                         cmd1.Parameters.AddWithValue("@FirstName", Fname);
                         cmd1.Transaction = trans;
                         SqlDataReader dr2 = cmd1.ExecuteReader();
